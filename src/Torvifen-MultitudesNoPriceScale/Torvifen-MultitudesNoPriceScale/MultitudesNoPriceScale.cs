@@ -528,9 +528,7 @@ namespace GalveBex
             Vector3 position = origin + new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * distance;
             Quaternion rotation = Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f);
 
-            DirectorSpawnRequest duplicateRequest = request;
-
-            return card.DoSpawn(position, rotation, duplicateRequest).spawnedInstance;
+            return card.DoSpawn(position, rotation, request).spawnedInstance;
         }
 
         private void OnBannedMonstersChanged(object sender, EventArgs args)
@@ -580,12 +578,11 @@ namespace GalveBex
             }
 
             const string CloneSuffix = "(Clone)";
-            int CloneSuffixLength = CloneSuffix.Length;
 
             string name = spawnedName;
             if (name.EndsWith(CloneSuffix, StringComparison.Ordinal))
             {
-                name = name.Substring(0, name.Length - CloneSuffixLength);
+                name = name.Substring(0, name.Length - CloneSuffix.Length);
             }
             name = name.Trim();
 
