@@ -12,7 +12,6 @@ namespace GalveBex
         const string MasterSummonTypeName = "RoR2.MasterSummon";
         const string PerformMethodName = "Perform";
         const string IgnoreTeamMemberLimitFieldName = "ignoreTeamMemberLimit";
-        const string PluginId = "com.Torvifen.MultitudesNoPriceScale";
 
         static FieldInfo ignoreTeamMemberLimit;
 
@@ -46,7 +45,7 @@ namespace GalveBex
                 return;
             }
 
-            new Harmony(PluginId).Patch(perform, prefix: new HarmonyMethod(prefix));
+            new Harmony(MultitudesNoPriceScale.GUID).Patch(perform, prefix: new HarmonyMethod(prefix));
             logger.LogMessage("Patched the soft team member limit.");
         }
 
