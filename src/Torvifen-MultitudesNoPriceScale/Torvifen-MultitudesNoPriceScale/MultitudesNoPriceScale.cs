@@ -31,7 +31,7 @@ namespace GalveBex
         {
             MainMenuController.Start += (orig, self) =>
             { orig(self); SafeLogCharacterBodies(); };
-            Run.onRunStartGlobal += (a) => SafeLogCharacterBodies();
+            Run.onRunStartGlobal += (run) => SafeLogCharacterBodies();
         }
 
         void SafeLogCharacterBodies()
@@ -480,7 +480,7 @@ namespace GalveBex
             if (ConfigLogDuplications.Value) Logger.LogDebug($"Spawn check: duplicating '{gameObjectName}' to {totalSpawns}, monster team holds {memberCount}");
 
             Vector3 origin = body.gameObject.transform.position;
-            bool previousSoftLimit = result.spawnRequest.ignoreTeamMemberLimit;
+            bool previousIgnoreTeamMemberLimit = result.spawnRequest.ignoreTeamMemberLimit;
             result.spawnRequest.ignoreTeamMemberLimit = true;
             try
             {
@@ -511,7 +511,7 @@ namespace GalveBex
             }
             finally
             {
-                result.spawnRequest.ignoreTeamMemberLimit = previousSoftLimit;
+                result.spawnRequest.ignoreTeamMemberLimit = previousIgnoreTeamMemberLimit;
             }
 
             if (spawnsDone != totalSpawns && ConfigLogShortfalls.Value) Logger.LogDebug($"Spawn check: '{gameObjectName}' only reached {spawnsDone} of {totalSpawns}; card={result.spawnRequest.spawnCard.name}");
